@@ -13,7 +13,7 @@ using PhotonPlayer = Photon.Realtime.Player;
 namespace BrivaZo
 {
     [BepInPlugin(Id, "BrivaZo", "0.1.0")]
-    public class Plugin : BaseUnityPlugin, IInRoomCallbacks, IOnEventCallback
+    public class Plugin : BaseUnityPlugin, IInRoomCallbacks, IOnEventCallback, IMatchmakingCallbacks
     {
         public const string Id = "com.github.brarazo.valrenor";
 
@@ -75,6 +75,7 @@ namespace BrivaZo
             _harmony.PatchAll(typeof(Patches.FrisbeePatches));
             _harmony.PatchAll(typeof(Patches.CharacterPatches));
             _harmony.PatchAll(typeof(Patches.CampfirePatches));
+            _harmony.PatchAll(typeof(Patches.LootDataPatches));
             PhotonNetwork.AddCallbackTarget(this);
             Log.LogInfo($"Plugin {Name} is loaded!");
         }
@@ -244,13 +245,14 @@ namespace BrivaZo
                 ConfigurationHandler.ApplyHostTargetFlagRadius(radiusInMetres);
             }
 
-            // One changed mushroom-bounce key is enough. Every player's history is re-saved and
-            // the board redrawn once.
+            // One changed mushroom-bounce or bombshroom key is enough. Every player's history is
+            // re-saved and the board redrawn once.
             var scoreIncrementChanged = false;
             foreach (var key in propertiesThatChanged.Keys)
             {
                 if (key is string propertyName &&
-                    Patches.MushroomBounceCounter.IsMushroomBounceRoomProperty(propertyName))
+                    (Patches.MushroomBounceCounter.IsMushroomBounceRoomProperty(propertyName) ||
+                     Patches.JungleMushroomSporeExplosionCounter.IsSporeExplosionRoomProperty(propertyName)))
                 {
                     scoreIncrementChanged = true;
                     break;
@@ -268,10 +270,8 @@ namespace BrivaZo
 
         public void OnPlayerPropertiesUpdate(PhotonPlayer targetPlayer, ExitGames.Client.Photon.Hashtable changedProps)
         {
-            // Spore counts change the history. A name colour change only needs a redraw.
-            var spores = changedProps.ContainsKey("SporeExplosions");
-            if (spores) ConfigurationHandler.SaveScoreHistory(targetPlayer);
-            if (spores || changedProps.ContainsKey("NameColour"))
+            // Spore counts are room properties. A name colour change only needs a redraw.
+            if (changedProps.ContainsKey("NameColour"))
                 Scoreboard.ScoreboardUI.Instance?.RefreshScoreboard();
         }
 

@@ -10,6 +10,7 @@ using Photon.Realtime;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using TimeZoneInfo = System.TimeZoneInfo;
+using PhotonPlayer = Photon.Realtime.Player;
 
 namespace BrivaZo.Config
 {
@@ -95,6 +96,8 @@ namespace BrivaZo.Config
                 TargetFlag.RefreshRadius();
                 Plugin.Instance?.PublishTargetFlagRadius();
             };
+
+            ConfigPageToSpawn = _config.Bind("Gameplay", "Page To Spawn", 0, "Page given to scrolls.");
 
 			NameColourR = _config.Bind("Visual", "Name Colour R", 85, new ConfigDescription("Name colour red (0-255)", new AcceptableValueRange<int>(0, 255)));
 			NameColourG = _config.Bind("Visual", "Name Colour G", 170, new ConfigDescription("Name colour green (0-255)", new AcceptableValueRange<int>(0, 255)));
@@ -330,7 +333,7 @@ namespace BrivaZo.Config
 	        Plugin.Log.LogInfo($"Started {_scoreHistorySessionSection} for room {PhotonNetwork.CurrentRoom.Name}.");
         }
 
-        public void SaveScoreHistory(Player player)
+        public void SaveScoreHistory(PhotonPlayer player)
         {
 	        // A session is started on demand when none is open. Outside a room it stays null, and
 	        // the save that follows then does nothing.
@@ -347,7 +350,7 @@ namespace BrivaZo.Config
         /// Each player's fields use keys derived from the actor number, so later saves in the same
         /// session overwrite the earlier values for that player.
         /// </summary>
-        private void SaveScoreHistory(Player player, bool save)
+        private void SaveScoreHistory(PhotonPlayer player, bool save)
         {
 	        if (_scoreHistorySessionSection == null || player == null) return;
 	        string playerSection = $"Player {player.ActorNumber}";

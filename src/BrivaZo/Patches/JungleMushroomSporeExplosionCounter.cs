@@ -11,6 +11,11 @@ namespace BrivaZo.Patches
     {
         private const string ScorePropertyPrefix = "SporeExplosions_";
 
+        public static bool IsSporeExplosionRoomProperty(string propertyName)
+        {
+            return propertyName.StartsWith(ScorePropertyPrefix, System.StringComparison.Ordinal);
+        }
+
         /// <summary>
         /// Returns 0 for a null player, when not in a room, or when the stored value is missing or
         /// not an int.
