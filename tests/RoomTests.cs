@@ -42,6 +42,8 @@ namespace BrivaZo.Tests
             Assert.Equal(new[] { "Bob", "3", "0", "-", "Cleo", "0", "0", "-" }, Cells.Select(cell => cell.text));
             Assert.Equal(new Color(1, 0, 0), Cells[0].color);
             Assert.Equal(Color.white, Cells[4].color);
+            bob.SetCustomProperties(new Hashtable { { "NameColour", "00FF00" } });
+            Assert.Equal(new Color(0, 1, 0), Cells[0].color);
 
             Game.Press("<Keyboard>/tab");
             Assert.False(ScoreboardUI.Instance.isOpen);
@@ -153,12 +155,15 @@ namespace BrivaZo.Tests
             LocalServer.LeaveRoom();
 
             var host = new PhotonPlayer(1, "Host");
+            var flag = FlagTests.ColourNewFlag();
+            var column = GameObject.Find("VFX_InfiniteStamSphere_TargetFlag").transform;
             LocalServer.JoinRoom("Client Room", host, new Hashtable { { "TargetFlagRadiusInMetres", 60 } });
-            Assert.Equal(50, settings.TargetFlagRadiusInMetres);
+            Assert.Equal(2 * 50, column.localScale.x);
             PhotonNetwork.CurrentRoom.SetCustomProperties(new Hashtable { { "TargetFlagRadiusInMetres", 8 } });
-            Assert.Equal(8, settings.TargetFlagRadiusInMetres);
+            Assert.Equal(2 * 8, column.localScale.x);
             LocalServer.LeaveRoom();
-            Assert.Equal(15, settings.TargetFlagRadiusInMetres);
+            Assert.Equal(2 * 15, column.localScale.x);
+            Object.Destroy(flag);
 
             LocalServer.JoinRoom("Client Room", host, new Hashtable { { "TargetFlagRadiusInMetres", 60 } });
             LocalServer.SwitchMasterClient(PhotonNetwork.LocalPlayer);
