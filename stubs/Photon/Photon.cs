@@ -21,11 +21,12 @@ namespace ExitGames.Client.Photon
         public int Sender { get; set; }
     }
 
+    /// <summary>
+    /// Every event of the local room arrives, in order.
+    /// </summary>
     public struct SendOptions
     {
-        public bool Reliability;
-
-        public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
+        public static readonly SendOptions SendReliable = new SendOptions();
     }
 }
 
