@@ -14,7 +14,7 @@ namespace BrivaZo
         {
             var lastUsed = Character.localCharacter.data.currentItem;
 
-            if (!lastUsed.name.ToLower().Contains("scroll"))
+            if (lastUsed == null || !lastUsed.name.ToLower().Contains("scroll"))
             {
                 Plugin.Log.LogError($"Not a scroll");
                 return;

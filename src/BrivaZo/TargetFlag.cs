@@ -105,7 +105,7 @@ namespace BrivaZo
 
         public static void RefreshRadius()
         {
-            CurrentFlag?.GetComponent<TargetFlag>()?.ApplyRadius();
+            if (CurrentFlag != null) CurrentFlag.GetComponent<TargetFlag>()?.ApplyRadius();
         }
 
         private void ApplyRadius()

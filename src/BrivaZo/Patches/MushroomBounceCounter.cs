@@ -126,7 +126,7 @@ namespace BrivaZo.Patches
         /// </summary>
         private static void MakeMushroomCapsGreen(GameObject parent)
         {
-            string[] propertyNames = { "_Tint", "_BaseColor", "_Color1", "_Color21", "_Color3" };
+            string[] propertyNames = { "_Tint", "_BaseColor", "_Color1", "_Color2", "_Color3" };
 
             foreach (Renderer renderer in parent.GetComponentsInChildren<Renderer>(true))
             {
