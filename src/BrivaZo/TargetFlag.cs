@@ -110,10 +110,9 @@ namespace BrivaZo
 
         private void ApplyRadius()
         {
-            var vfx = _infiniteStamSphereVfx;
-            if (vfx == null) return;
+            if (_infiniteStamSphereVfx == null) return;
             // Height is fixed at 1000, so the column stays tall whatever the radius.
-            vfx.transform.localScale = new Vector3(
+            _infiniteStamSphereVfx.transform.localScale = new Vector3(
                 _infiniteStamSphereScaleFactor * RadiusInMetres,
                 1000f,
                 _infiniteStamSphereScaleFactor * RadiusInMetres);
@@ -134,9 +133,7 @@ namespace BrivaZo
         {
             _promptVisible = true;
 
-            var gui = GUIManager.instance;
-
-            if (gui == null)
+            if (GUIManager.instance == null)
                 return;
 
             _textName = itemName;

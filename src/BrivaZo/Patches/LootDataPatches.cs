@@ -13,8 +13,7 @@ namespace BrivaZo.Patches
         [HarmonyPostfix]
         public static void PopulateLootDataPatch(LootData __instance)
         {
-            string lowercaseLootName = __instance.gameObject.name;
-            if (!lowercaseLootName.ToLower().Contains("scroll"))
+            if (!__instance.gameObject.name.ToLower().Contains("scroll"))
             {
                 Plugin.Log.LogError("Not a scroll");
                 return;
