@@ -9,7 +9,6 @@ using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using TimeZoneInfo = System.TimeZoneInfo;
 using PhotonPlayer = Photon.Realtime.Player;
 
 namespace BrivaZo.Config
@@ -117,7 +116,7 @@ namespace BrivaZo.Config
 
 	        foreach (var pair in LocalizedText.mainTable)
 	        {
-		        // Each text row is assumed to hold 14 languages, and the array at 127 has the same
+		        // Each text row is assumed to hold 14 languages, and the entries array below has the same
 		        // fixed size. A null slot means there is no text for that language, so no entry is
 		        // created for it.
 		        for (int languageIndex = 0; languageIndex < 14; languageIndex++)
@@ -127,12 +126,12 @@ namespace BrivaZo.Config
 			        // The game key becomes URL-safe Base64 with the padding removed, so any
 			        // characters in it still form a valid config key name. For example, the bytes
 			        // "ab" encode to "YWI=", which is stored as "YWI".
-			        string publicKey = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(originalKey)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+			        string encodedKey = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(originalKey)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 			        int index = languageIndex;
 			        var language = ((LocalizedText.Language)languageIndex).ToString();
 			        var configEntry = _textConfig.Bind(
 				        $"{languageIndex}: {language}",
-				        publicKey,
+				        encodedKey,
 				        pair.Value[languageIndex],
 				        "Edit this value to change " + originalKey + "'s text in game.");
 			        if (!_textConfigEntries.TryGetValue(originalKey, out var entries))
