@@ -16,7 +16,7 @@ namespace BrivaZo
 
             if (lastUsed == null || !lastUsed.name.ToLower().Contains("scroll"))
             {
-                Plugin.Log.LogError($"Not a scroll");
+                Plugin.Log.LogError("Not a scroll");
                 return;
             }
             
@@ -24,4 +24,4 @@ namespace BrivaZo
             lastUsedLootData.Rarity = (Rarity)Plugin.ConfigurationHandler.ConfigPageToSpawn.Value;
         }
     }
-};
+}

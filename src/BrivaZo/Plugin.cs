@@ -335,4 +335,4 @@ namespace BrivaZo
             PhotonNetwork.RaiseEvent(TextSyncEventCode, payload, options, SendOptions.SendReliable);
         }
     }
-};
+}

@@ -19,7 +19,7 @@ namespace BrivaZo
 
             if (_postFogObject == null)
             {
-                Plugin.Log.LogError($"Can't find Post Fog, can't toggle");
+                Plugin.Log.LogError("Can't find Post Fog, can't toggle");
                 return;
             }
             _postFogObject.SetActive(enabled);

@@ -56,7 +56,7 @@ namespace BrivaZo
             // CurrentFlag already points here.
             if (CurrentFlag != null)
             {
-                Plugin.Log.LogInfo($"An existing flag has been placed, delete it");
+                Plugin.Log.LogInfo("An existing flag has been placed, delete it");
                 PhotonNetwork.Destroy(CurrentFlag);
             }
             FrisbeeScoresByActorNumber.Clear();
