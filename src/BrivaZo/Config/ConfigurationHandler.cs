@@ -116,9 +116,9 @@ namespace BrivaZo.Config
 
 	        foreach (var pair in LocalizedText.mainTable)
 	        {
-		        // Each text row is assumed to hold 14 languages, and the entries array below has the same
-		        // fixed size. A null slot means there is no text for that language, so no entry is
-		        // created for it.
+		        // Each text row is assumed to hold 14 languages, and the entries array below has the
+		        // same fixed size. A null slot means there is no text for that language, so no entry
+		        // is created for it.
 		        for (int languageIndex = 0; languageIndex < 14; languageIndex++)
 		        {
 			        if (pair.Value[languageIndex] == null) continue;
